@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using HarmonyLib;
 using UnityEngine;
-using Random = UnityEngine.Random;
 using DiskCardGame;
 using InscryptionAPI.Helpers;
 using CustomSideDeck.Info;
@@ -17,7 +16,7 @@ namespace CustomSideDeck
 		/// Builds a deck, registers it in sideDecksList and returns it; the internal name is
 		/// "prefix_name", so "mymod" and "Bones" give "mymod_Bones".
 		/// </summary>
-		public static SideDeckInfo New(string modPrefix, string name, string csdType, List<string> cards, List<string> options, string defaultCard, int numCards = 10, string cardBack = null, string pixelCardBack = null, bool isAqua = false, int challengePoints = 0, bool canEditDuringRun = false, bool act1 = false, bool act3 = false, bool kayceesMod = true)
+		public static SideDeckInfo New(string modPrefix, string name, string type, List<string> cards, List<string> options, string defaultCard, int numCards = 10, string cardBack = null, string pixelCardBack = null, bool isAqua = false, int challengePoints = 0, bool canEditDuringRun = false, bool act1 = false, bool act3 = false, bool kayceesMod = true)
 		{
 			SideDeckInfo sideDeckInfo = new SideDeckInfo();
 			sideDeckInfo.internalName = modPrefix + "_" + name;
@@ -27,7 +26,7 @@ namespace CustomSideDeck
 			// don't change the deck; null lists throw here.
 			sideDeckInfo.cards = new List<string>();
 			sideDeckInfo.options = new List<string>();
-			sideDeckInfo.csdType = csdType;
+			sideDeckInfo.csdType = type;
 			sideDeckInfo.cardBack = cardBack;
 			sideDeckInfo.pixelCardBack = pixelCardBack;
 			sideDeckInfo.isAqua = isAqua;

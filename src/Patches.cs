@@ -35,9 +35,7 @@ namespace CustomSideDeck
             public static void Postfix(ref List<DiskCardGame.CardInfo> __result, DiskCardGame.Part3CardDrawPiles __instance)
             {
                 List<DiskCardGame.CardInfo> vesselDeck = new List<DiskCardGame.CardInfo>();
-                // This starts at index 1, so the first entry of SideDeckCards never reaches the
-                // Part 3 side deck.
-                for(int i = 1; i < Plugin.SideDeckCards.Count; i++)
+                for(int i = 0; i < Plugin.SideDeckCards.Count; i++)
                 {
                     // Each card is cloned before the vessel mods are added, so the mods never
                     // touch the shared CardInfo objects in Plugin.SideDeckCards.

@@ -136,13 +136,13 @@ namespace CustomSideDeck
                 // empty list.
                 if (CurrentSideDeck.options.Count > 0) { for (int i = 0; i < CurrentSideDeck.numCards; i++) { cards.Add(ModdedSaveManager.SaveData.GetValue(PluginGuid, $"ConfCard{i}")); } }
             } else {
-                // For Advanced decks the index counts only "conf" slots, so the save keys stay
+                // For Advanced decks the index counts only "conf" and "c" slots, so the save keys stay
                 // dense. For example, cards [def, conf, Squirrel, conf] read ConfCard0 and
                 // ConfCard1.
                 int i = 0;
                 foreach (string card in CurrentSideDeck.cards)
                 {
-                    if (card == "conf")
+                    if (card == "conf" || card == "c")
                     {
                         cards.Add(ModdedSaveManager.SaveData.GetValue(PluginGuid, $"ConfCard{i}"));
                         i += 1;
@@ -174,10 +174,10 @@ namespace CustomSideDeck
                     }
                 } else {
                     int i = 0;
-                    // Each entry is either a marker ("conf", "def", "self") or a literal card name
+                    // Each entry is either a marker ("conf" or "c", "def", "self") or a literal card name
                     // that is loaded as is.
                     foreach (string card in CurrentSideDeck.cards)
-                        if (card == "conf")
+                        if (card == "conf" || card == "c")
                         {
                             // The separate counter keeps "conf" slots matched to the dense
                             // ConfCard indices, not to their position in the cards list.

@@ -102,7 +102,6 @@ namespace BepInEx.Bootstrap
     {
         public BepInPlugin Metadata { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
-        public string Location { get; internal set; }
     }
 
     public static class Chainloader
@@ -118,7 +117,7 @@ namespace BepInEx.Bootstrap
             DiskCardGame.CardLoader.Boot();
             InscryptionAPI.Ascension.AscensionScreenManager.screens.Clear();
 
-            var found = new List<(Type type, string path)>();
+            var found = new List<Type>();
             foreach (string path in Directory.GetFiles(Paths.PluginPath, "*.dll", SearchOption.AllDirectories))
             {
                 Assembly assembly;
@@ -130,22 +129,22 @@ namespace BepInEx.Bootstrap
                 }
                 catch (BadImageFormatException) { continue; }
                 foreach (Type type in assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseUnityPlugin)) && t.GetCustomAttribute<BepInPlugin>() != null))
-                    found.Add((type, path));
+                    found.Add(type);
             }
             var started = new HashSet<Type>();
-            foreach (var plugin in found) StartPlugin(plugin, found, started);
+            foreach (Type plugin in found) StartPlugin(plugin, found, started);
         }
 
-        static void StartPlugin((Type type, string path) plugin, List<(Type type, string path)> found, HashSet<Type> started)
+        static void StartPlugin(Type plugin, List<Type> found, HashSet<Type> started)
         {
-            if (!started.Add(plugin.type)) return;
-            foreach (BepInDependency dependency in plugin.type.GetCustomAttributes<BepInDependency>())
-                foreach (var other in found.Where(f => f.type.GetCustomAttribute<BepInPlugin>().GUID == dependency.DependencyGUID))
+            if (!started.Add(plugin)) return;
+            foreach (BepInDependency dependency in plugin.GetCustomAttributes<BepInDependency>())
+                foreach (Type other in found.Where(f => f.GetCustomAttribute<BepInPlugin>().GUID == dependency.DependencyGUID))
                     StartPlugin(other, found, started);
-            BepInPlugin metadata = plugin.type.GetCustomAttribute<BepInPlugin>();
-            PluginInfo info = new PluginInfo { Metadata = metadata, Location = plugin.path };
+            BepInPlugin metadata = plugin.GetCustomAttribute<BepInPlugin>();
+            PluginInfo info = new PluginInfo { Metadata = metadata };
             PluginInfos[metadata.GUID] = info;
-            info.Instance = (BaseUnityPlugin)new GameObject(metadata.Name).AddComponent(plugin.type);
+            info.Instance = (BaseUnityPlugin)new GameObject(metadata.Name).AddComponent(plugin);
         }
     }
 }

@@ -11,9 +11,9 @@ using UnityEngine;
 namespace DiskCardGame
 {
     public enum Ability { None, Reach }
-    public enum CardTemple { Nature, Undead, Tech, Wizard }
-    public enum CardMetaCategory { ChoiceNode, Rare }
-    public enum AscensionChallenge { None, SubmergeSquirrels }
+    public enum CardTemple { Nature, Tech }
+    public enum CardMetaCategory { ChoiceNode }
+    public enum AscensionChallenge { SubmergeSquirrels }
     public enum StoryEvent { TutorialRunCompleted_OrangeGem }
     public enum CursorType { Default, Inspect }
     public enum ViewLockState { Unlocked, Locked }

@@ -205,7 +205,7 @@ namespace UnityEngine
 
     public class AnimationCurve { }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point }
 
     public class Texture : Object { }
 

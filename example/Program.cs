@@ -46,10 +46,10 @@ while (menu.CurrentScreen != AscensionMenuScreens.Screen.None)
     Show();
     if (screen.GetType().Name == "SideDeckSelectionScreen" && deck != null)
     {
-        for (string last = null; !screen.cards.Any(c => c.enabled && c.Info?.name == deck) && Shown() != last; screen.RightButtonClicked(null)) last = Shown();
-        PixelSelectableCard card = screen.cards.FirstOrDefault(c => c.enabled && c.Info?.name == deck);
-        if (card == null) Console.WriteLine($"No side deck card named {deck}");
-        else screen.CardClicked(card);
+        PixelSelectableCard DeckCard() => screen.cards.FirstOrDefault(c => c.enabled && c.Info?.name == deck);
+        for (string last = null; DeckCard() == null && Shown() != last; screen.RightButtonClicked(null)) last = Shown();
+        if (DeckCard() == null) Console.WriteLine($"No side deck card named {deck}");
+        else screen.CardClicked(DeckCard());
         Show();
     }
     if (screen.GetType().Name == "SideDeckConfigurationScreen" && words.Count > 1)

@@ -115,7 +115,7 @@ namespace BepInEx.Bootstrap
             PluginInfos.Clear();
             GameObject.live.Clear();
             DiskCardGame.CardLoader.Boot();
-            InscryptionAPI.Ascension.AscensionScreenManager.screens.Clear();
+            InscryptionAPI.Card.CardManager.Boot();
 
             var found = new List<Type>();
             foreach (string path in Directory.GetFiles(Paths.PluginPath, "*.dll", SearchOption.AllDirectories))

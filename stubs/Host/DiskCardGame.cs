@@ -77,11 +77,10 @@ namespace DiskCardGame
             SaveManager.SaveFile = new SaveFile();
             AscensionSaveData.Data = new AscensionSaveData();
             StoryEventsData.completed.Clear();
-            InscryptionAPI.Card.CardManager.Boot();
         }
 
         public static CardInfo GetCardByName(string name) =>
-            gameCards.Concat(InscryptionAPI.Card.CardManager.added).FirstOrDefault(c => c.name == name)?.Clone() as CardInfo;
+            InscryptionAPI.Card.CardManager.AllCardsCopy.FirstOrDefault(c => c.name == name)?.Clone() as CardInfo;
     }
 
     public class DeckInfo

@@ -783,6 +783,7 @@ namespace CustomSideDeck
                         Plugin.SetConfCard(card.name, cardNum);
                         cardNum += 1;
                     }
+                    scrollIndex = 0;
                     ShowPage();
                 }
             }

@@ -33,8 +33,13 @@ namespace CustomSideDeck.Tests
         {
             Game.Boot();
             Game.AddCard("Gems", "CSDIsSideDeck", "true", "CSDSideDeckType", "Configurable", "CSDNumCards", "3", "CSDNumOptions", "2", "CSDOption1", "Bee", "CSDOption2", "Squirrel");
+            Game.AddCard("Many", "CSDIsSideDeck", "true", "CSDSideDeckType", "Configurable", "CSDNumCards", "7", "CSDNumOptions", "1", "CSDOption1", "Bee");
             Game.LoadGameData();
             AscensionRunSetupScreenBase selection = Game.StartRunSetup();
+            selection.CardClicked(selection.cards[3]);
+            selection.continueButton.CursorSelectStart();
+            Game.Shown().RightButtonClicked(null);
+            Game.Shown().backButton.CursorSelectStart();
             selection.CardClicked(selection.cards[2]);
             selection.continueButton.CursorSelectStart();
 

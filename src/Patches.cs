@@ -53,8 +53,7 @@ namespace CustomSideDeck
             {
                 // When no side deck is selected, the challenge points are left as the game
                 // computed them.
-                bool flag = Plugin.CurrentSideDeck != null;
-                if (flag)
+                if (Plugin.CurrentSideDeck != null)
                 {
                     __result += Plugin.CurrentSideDeck.challengePoints;
                 }
@@ -77,10 +76,6 @@ namespace CustomSideDeck
             public static void Postfix(Part1CardDrawPiles __instance)
             {
                 bool back = false;
-
-                Transform component;
-                GameObject gameObject;
-                SkinnedMeshRenderer comp;
 
                 // The squirrel back is the fallback when cardBack is null or nothing else
                 // resolves.
@@ -150,7 +145,7 @@ namespace CustomSideDeck
                                 // keeps the template colour, and alphas from 1 to 7 give a
                                 // negative weight that Lerp clamps to 0. Example: alpha 255 gives
                                 // a weight of about 0.97.
-                                Color32 col = Color.Lerp(cardBackData[(i / portrait.width + 49) * cardBackTex.width + (i % portrait.width + 5)], data[i], ((float)data[i].a - 8f)/255);
+                                Color32 col = Color.Lerp(cardBackData[(i / portrait.width + 49) * cardBackTex.width + (i % portrait.width + 5)], data[i], (data[i].a - 8f)/255);
                                 // The written pixel is always fully opaque, whatever the
                                 // portrait's alpha was, so the card back has no holes where the
                                 // art shows through.
@@ -160,13 +155,13 @@ namespace CustomSideDeck
                         cardBackTex.Apply();
                     }
                 }
-                component = __instance.SidePile.cardbackPrefab.transform.Find("BendableCard");
-                gameObject = component.Find("Mesh").gameObject;
-                comp = (gameObject.GetComponentByName("SkinnedMeshRenderer") as SkinnedMeshRenderer);
+                Transform bendableCard = __instance.SidePile.cardbackPrefab.transform.Find("BendableCard");
+                GameObject mesh = bendableCard.Find("Mesh").gameObject;
+                SkinnedMeshRenderer meshRenderer = mesh.GetComponentByName("SkinnedMeshRenderer") as SkinnedMeshRenderer;
                 // Material slot 1 of the side pile's card-back mesh takes the texture. Because the
                 // prefab itself is changed, every card back spawned from it afterwards shows the
                 // new image.
-                comp.materials[1].mainTexture = cardBackTex;
+                meshRenderer.materials[1].mainTexture = cardBackTex;
             }
         }
         [HarmonyPatch(typeof(AscensionStartScreen), "ContinueGameSequence")]
@@ -191,14 +186,14 @@ namespace CustomSideDeck
                         Plugin.mainDeckObject = new GameObject("MainDeck");
                         GameObject selectionInteractable = new GameObject("SelectionInteractable");
                         selectionInteractable.transform.parent = Plugin.mainDeckObject.transform;
-                        Plugin.mainDeckPile = Plugin.mainDeckObject.AddComponent(typeof(CardPile)) as CardPile;
-                        Plugin.mainDeckInteractable = selectionInteractable.AddComponent(typeof(GenericMainInputInteractable)) as GenericMainInputInteractable;
+                        Plugin.mainDeckPile = Plugin.mainDeckObject.AddComponent<CardPile>();
+                        Plugin.mainDeckInteractable = selectionInteractable.AddComponent<GenericMainInputInteractable>();
 
                         Plugin.sideDeckObject = new GameObject("SideDeck");
                         GameObject selectionInteractable2 = new GameObject("SelectionInteractable");
                         selectionInteractable2.transform.parent = Plugin.sideDeckObject.transform;
-                        Plugin.sideDeckPile = Plugin.sideDeckObject.AddComponent(typeof(CardPile)) as CardPile;
-                        Plugin.sideDeckInteractable = selectionInteractable2.AddComponent(typeof(GenericMainInputInteractable)) as GenericMainInputInteractable;
+                        Plugin.sideDeckPile = Plugin.sideDeckObject.AddComponent<CardPile>();
+                        Plugin.sideDeckInteractable = selectionInteractable2.AddComponent<GenericMainInputInteractable>();
 
                         // The new piles copy the card-back prefab, tap sound and shadow from the
                         // scene's existing player and squirrel piles, so those objects must exist
@@ -216,8 +211,8 @@ namespace CustomSideDeck
 
                         // Selecting either pile calls back into the plugin with the same sequencer
                         // that created the piles.
-                        Plugin.mainDeckInteractable.CursorSelectStarted = (Action<MainInputInteractable>)Delegate.Combine(Plugin.mainDeckInteractable.CursorSelectStarted, new Action<MainInputInteractable>((MainInputInteractable i) => { Plugin.OnMainDeckSelected(__instance); }));
-                        Plugin.sideDeckInteractable.CursorSelectStarted = (Action<MainInputInteractable>)Delegate.Combine(Plugin.sideDeckInteractable.CursorSelectStarted, new Action<MainInputInteractable>((MainInputInteractable i) => { Plugin.OnSideDeckSelected(__instance); }));
+                        Plugin.mainDeckInteractable.CursorSelectStarted += (MainInputInteractable i) => { Plugin.OnMainDeckSelected(__instance); };
+                        Plugin.sideDeckInteractable.CursorSelectStarted += (MainInputInteractable i) => { Plugin.OnSideDeckSelected(__instance); };
                         Plugin.mainDeckInteractable.cursorType = CursorType.Inspect;
                         Plugin.sideDeckInteractable.cursorType = CursorType.Inspect;
                         Plugin.mainDeckInteractable.is2D = false;

@@ -21,7 +21,7 @@ using CustomSideDeck.Info;
 
 namespace CustomSideDeck
 {
-    [BepInPlugin(PluginGuid, PluginName, "2.3.3")]
+    [BepInPlugin(PluginGuid, PluginName, MyPluginInfo.PLUGIN_VERSION)]
     [BepInDependency("cyantist.inscryption.api", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency("zorro.inscryption.infiniscryption.sidedecks", BepInDependency.DependencyFlags.SoftDependency)]
     public class Plugin : BaseUnityPlugin
@@ -334,8 +334,7 @@ namespace CustomSideDeck
                             List<string> options = new List<string>();
                             for (int i = 0; i < (card.GetExtendedPropertyAsInt("CSDNumOptions") ?? 0); i++)
                             { options.Add(card.GetExtendedProperty($"CSDOption{i + 1}")); }
-                            List<string> cards;
-                            cards = new List<string>();
+                            List<string> cards = new List<string>();
                             // Advanced card slots are read from CSDCard1 to CSDCardN. This loop
                             // falls back to 1 slot, while numCards falls back to 10.
                             for (int i = 0; i < (card.GetExtendedPropertyAsInt("CSDNumCards") ?? 1); i++)
@@ -575,11 +574,11 @@ namespace CustomSideDeck
                     {
                         if (!validSideDecks.Contains(sideDeck))
                         {
-                            bool hasReach = false;
-                            if (CardLoader.GetCardByName(sideDeck.defaultCard) != null && !CardLoader.GetCardByName(sideDeck.defaultCard).HasAbility(Ability.Reach)) { hasReach = true; }
-                            if (!hasReach) { foreach (string card in sideDeck.cards) { if (CardLoader.GetCardByName(card) != null && !CardLoader.GetCardByName(card).HasAbility(Ability.Reach)) { hasReach = true; break; } } }
-                            if (!hasReach) { foreach (string option in sideDeck.options) { if (CardLoader.GetCardByName(option) != null && !CardLoader.GetCardByName(option).HasAbility(Ability.Reach)) { hasReach = true; break; } } }
-                            if (hasReach)
+                            bool lacksReach = false;
+                            if (CardLoader.GetCardByName(sideDeck.defaultCard) != null && !CardLoader.GetCardByName(sideDeck.defaultCard).HasAbility(Ability.Reach)) { lacksReach = true; }
+                            if (!lacksReach) { foreach (string card in sideDeck.cards) { if (CardLoader.GetCardByName(card) != null && !CardLoader.GetCardByName(card).HasAbility(Ability.Reach)) { lacksReach = true; break; } } }
+                            if (!lacksReach) { foreach (string option in sideDeck.options) { if (CardLoader.GetCardByName(option) != null && !CardLoader.GetCardByName(option).HasAbility(Ability.Reach)) { lacksReach = true; break; } } }
+                            if (lacksReach)
                             {
                                 validSideDecks.Add(sideDeck);
                             }

@@ -108,7 +108,7 @@ namespace CustomSideDeck
                     // fails to load, the squirrel default stays.
                     if (!back && !(Plugin.CurrentSideDeck.cardBack == "generated" || Plugin.CurrentSideDeck.cardBack == "gen"))
                     {
-                        // Search for file with file name Plugin.currentSideDeck.cardBack in BepInEx's plugins folder and its subdirectories
+                        // Search for file with file name Plugin.CurrentSideDeck.cardBack in BepInEx's plugins folder and its subdirectories
                         DirectoryInfo directory = new DirectoryInfo(Paths.PluginPath);
                         FileInfo[] files = directory.GetFiles(Plugin.CurrentSideDeck.cardBack, SearchOption.AllDirectories);
                         if (files.Length > 0)
